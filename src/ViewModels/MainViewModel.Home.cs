@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using Launcher.App.Models;
 using Launcher.Core.Api;
 using Launcher.Core.Launch;
 using Launcher.Core.Storage;

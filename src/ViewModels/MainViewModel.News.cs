@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using Launcher.App.Models;
 using Launcher.Core.Api;
 
 namespace Launcher.App.ViewModels;

@@ -1,4 +1,3 @@
-using Launcher.App.Models;
 using Launcher.Core.Api;
 
 namespace Launcher.App.ViewModels;

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.IO;
-using Launcher.App.Models;
 using Launcher.Core.Storage;
 
 namespace Launcher.App.ViewModels;

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Reflection;
-using Launcher.App.Models;
 using Launcher.Core.Api;
 using Launcher.Core.Discord;
 using Launcher.Core.Launch;

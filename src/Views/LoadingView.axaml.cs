@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace Launcher.App.Views;
+
+public partial class LoadingView : UserControl
+{
+    public LoadingView() => InitializeComponent();
+}

@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace Launcher.App.Views;
+
+public partial class NewsView : UserControl
+{
+    public NewsView() => InitializeComponent();
+}
