@@ -21,7 +21,13 @@ public sealed partial class MainViewModel
 
     private async Task LoadFeedAsync()
     {
-        var feed = await _api!.GetFeedAsync(10);
+        Feed feed;
+        try { feed = await _api!.GetFeedAsync(10); }
+        catch (LauncherApiException ex)
+        {
+            Error = ex.Message;
+            return;
+        }
         _tips = feed.Tips;
 
         _allNews.Clear();

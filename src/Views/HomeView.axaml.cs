@@ -94,7 +94,7 @@ public partial class HomeView : UserControl
 
         var playButton = new Button
         {
-            [Grid.ColumnProperty] = 4,
+            [Grid.ColumnProperty] = 5,
             Classes = { "play" },
             [!ContentControl.ContentProperty] = new Binding("Shell.PlayText"),
             [!Button.CommandProperty] = new Binding("Shell.PlayCommand"),
@@ -318,7 +318,7 @@ public partial class HomeView : UserControl
                         new Grid
                         {
                             [Grid.RowProperty] = 3,
-                            ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto,Auto,Auto"),
+                            ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto,Auto,Auto,Auto"),
                             Margin = new Thickness(0, 12, 0, 0),
                             Children =
                             {
@@ -438,6 +438,15 @@ public partial class HomeView : UserControl
                                 new Button
                                 {
                                     [Grid.ColumnProperty] = 3,
+                                    Classes = { "small" },
+                                    Content = "ПРОВЕРИТЬ ФАЙЛЫ",
+                                    [!Button.CommandProperty] = new Binding("Shell.VerifyFilesCommand"),
+                                    Margin = new Thickness(0, 0, 8, 0),
+                                    VerticalAlignment = VerticalAlignment.Center
+                                },
+                                new Button
+                                {
+                                    [Grid.ColumnProperty] = 4,
                                     Classes = { "small" },
                                     Content = "НАСТРОЙКИ",
                                     [!Button.CommandProperty] = new Binding("Shell.OpenSettingsCommand"),
