@@ -1,4 +1,7 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
+using Launcher.App;
 using Launcher.App.ViewModels;
 using Launcher.Core.Api;
 using Launcher.Core.Storage;
@@ -195,5 +198,31 @@ public class AppTests
         Assert.Empty(vm.Groups);
         Assert.Equal("", vm.Email);
         Assert.IsType<LoginPage>((await StartAsync(dir)).CurrentPage);
+    }
+
+    [AvaloniaFact]
+    public async Task WindowShowsEachPageBuiltFromTheViewModel()
+    {
+        TestEnv.Configure();
+        var window = new MainWindow();
+        var vm = new MainViewModel(window);
+        window.DataContext = vm;
+        window.Show();
+        await vm.InitializeAsync();
+        T[] Shown<T>(string? cls = null) where T : Control =>
+            window.GetLogicalDescendants().OfType<T>().Where(c => c.IsEffectivelyVisible && (cls is null || c.Classes.Contains(cls))).ToArray();
+        await TestEnv.Until(() => Shown<TextBox>().Any(t => t.Name == "LoginBox"));
+        Assert.Equal("Stub Craft", window.Title);
+
+        (vm.Login, vm.Password) = ("alex", "diamond456");
+        vm.LoginCommand.Execute();
+        await TestEnv.Until(() => Shown<Button>("pack").Length == 4 && Shown<Button>("news").Length == 3);
+        Assert.Equal("ИГРАТЬ", Shown<Button>("play").Single().Content);
+
+        vm.NavNewsCommand.Execute();
+        await TestEnv.Until(() => Shown<Launcher.App.Views.NewsView>().Length == 1 && Shown<Button>().Count(b => b.CommandParameter is NewsItem) == 5);
+        vm.OpenSettingsCommand.Execute(null);
+        await TestEnv.Until(() => Shown<Button>("option").Length == 4 && Shown<Button>("section").Length == 4);
+        window.Close();
     }
 }
