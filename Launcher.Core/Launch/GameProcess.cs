@@ -25,14 +25,18 @@ public static class GameProcess
         foreach (var a in cmd.Arguments) info.ArgumentList.Add(a);
 
         var process = new Process { StartInfo = info, EnableRaisingEvents = true };
+        // Each stream ends with a null line; the log closes when both have ended.
+        var open = 2;
         void Write(string? line)
         {
-            if (line is null) return;
-            lock (log) log.WriteLine(line.Replace(session.AccessToken, "********"));
+            lock (log)
+            {
+                if (line is not null) log.WriteLine(line.Replace(session.AccessToken, "********"));
+                else if (--open == 0) log.Dispose();
+            }
         }
         process.OutputDataReceived += (_, e) => Write(e.Data);
         process.ErrorDataReceived += (_, e) => Write(e.Data);
-        process.Exited += (_, _) => { process.WaitForExit(); lock (log) log.Dispose(); };
 
         try
         {
