@@ -98,6 +98,23 @@ public class AppTests
     }
 
     [AvaloniaFact]
+    public async Task NewsTabOfflineShowsTheErrorInsteadOfFailing()
+    {
+        var server = await StubServer.Stub.StartAsync("http://127.0.0.1:0", Path.Combine(TestEnv.Temp, "no-data"), TimeSpan.FromHours(1));
+        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "launcher.json"),
+            $$"""{"apiUrl":"{{server.Urls.First()}}/","dataDirName":"{{NewDir()}}"}""");
+        var vm = new MainViewModel(_host);
+        await vm.InitializeAsync();
+        await server.StopAsync();
+        vm.DismissErrorCommand.Execute(null);
+
+        vm.NavNewsCommand.Execute();
+        await TestEnv.Until(() => vm.HasError);
+        Assert.IsType<NewsPage>(vm.CurrentPage);
+        Assert.StartsWith("Нет связи с сервером", vm.Error);
+    }
+
+    [AvaloniaFact]
     public async Task PackSelectionIsKeptAndDecidesThePlayButton()
     {
         var dir = NewDir();
