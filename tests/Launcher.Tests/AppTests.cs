@@ -86,8 +86,7 @@ public class AppTests
     {
         var dir = NewDir();
         await StartAsync(dir);
-        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "launcher.json"),
-            $$"""{"apiUrl":"http://127.0.0.1:9/","dataDirName":"{{dir}}"}""");
+        TestEnv.Configure(dir, "http://127.0.0.1:9/");
         var vm = new MainViewModel(_host);
         await vm.InitializeAsync();
 
@@ -101,8 +100,7 @@ public class AppTests
     public async Task NewsTabOfflineShowsTheErrorInsteadOfFailing()
     {
         var server = await StubServer.Stub.StartAsync("http://127.0.0.1:0", Path.Combine(TestEnv.Temp, "no-data"), TimeSpan.FromHours(1));
-        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "launcher.json"),
-            $$"""{"apiUrl":"{{server.Urls.First()}}/","dataDirName":"{{NewDir()}}"}""");
+        TestEnv.Configure(apiUrl: server.Urls.First() + "/");
         var vm = new MainViewModel(_host);
         await vm.InitializeAsync();
         await server.StopAsync();

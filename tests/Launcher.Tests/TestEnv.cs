@@ -46,12 +46,12 @@ public static class TestEnv
 
     public static ApiClient Api(TimeSpan? tokenLifetime = null) => new(new HttpClient(), Server(tokenLifetime));
 
-    /// <summary>Points launcher.json at the stub server with a data folder of its own, as a fresh install.</summary>
-    public static string Configure(string? dataDirName = null)
+    /// <summary>Points launcher.json at the stub server (or apiUrl) with a data folder of its own, as a fresh install.</summary>
+    public static string Configure(string? dataDirName = null, string? apiUrl = null)
     {
         dataDirName ??= "launcher-" + Guid.NewGuid().ToString("N")[..8];
         File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "launcher.json"),
-            JsonSerializer.Serialize(new { apiUrl = Server().ToString(), dataDirName }));
+            JsonSerializer.Serialize(new { apiUrl = apiUrl ?? Server().ToString(), dataDirName }));
         return dataDirName;
     }
 
