@@ -468,6 +468,16 @@ public partial class HomeView : UserControl
     }
 
     /// <summary>
+    /// A binding to Shell.path on the DataContext of the element named Root, for controls whose own
+    /// DataContext is an item.
+    /// </summary>
+    private Binding Root(string path) => new("DataContext.Shell." + path)
+    {
+        ElementName = "Root",
+        NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this))
+    };
+
+    /// <summary>
     /// Stacks the header, the divider and the section's packs in that order.
     /// </summary>
     private Control CreatePackGroupItem()
@@ -484,20 +494,12 @@ public partial class HomeView : UserControl
         eyebrow.Margin = new Thickness(6, 4, 0, 8);
         // The section's own DataContext holds Title and Items, so the hide flags are read from the
         // DataContext of the element named Root, letting one setting drive every section.
-        eyebrow.Bind(IsVisibleProperty, new Binding("DataContext.Shell.SidebarFull")
-        {
-            ElementName = "Root",
-            NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this))
-        });
+        eyebrow.Bind(IsVisibleProperty, Root("SidebarFull"));
 
         var separator = new Separator();
         section.Children.Add(separator);
         separator.Margin = new Thickness(12, 4, 12, 10);
-        separator.Bind(IsVisibleProperty, new Binding("DataContext.Shell.SidebarFull")
-        {
-            ElementName = "Root",
-            NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this))
-        });
+        separator.Bind(IsVisibleProperty, Root("SidebarFull"));
 
         var packs = new ItemsControl();
         section.Children.Add(packs);
@@ -515,12 +517,6 @@ public partial class HomeView : UserControl
     /// </summary>
     private Control BuildPackItem()
     {
-        Binding Root(string path) => new("DataContext.Shell." + path)
-        {
-            ElementName = "Root",
-            NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this))
-        };
-
         var online = new TextBlock
         {
             [Grid.ColumnProperty] = 2,
@@ -646,11 +642,7 @@ public partial class HomeView : UserControl
         // The item's DataContext is the card, so the count is read from the element named
         // "Root" instead. One row with HomeNews.Count columns gives each card one equal-width
         // column.
-        grid.Bind(UniformGrid.ColumnsProperty, new Binding("DataContext.Shell.HomeNews.Count")
-        {
-            ElementName = "Root",
-            NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this))
-        });
+        grid.Bind(UniformGrid.ColumnsProperty, Root("HomeNews.Count"));
         grid.EndInit();
         return grid;
     }
@@ -662,11 +654,7 @@ public partial class HomeView : UserControl
         button.Classes.Add("news");
         // The command lives on Root's DataContext, not on the card, so it is resolved by
         // element name.
-        button.Bind(Button.CommandProperty, new Binding("DataContext.Shell.OpenNewsCommand")
-        {
-            ElementName = "Root",
-            NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this))
-        });
+        button.Bind(Button.CommandProperty, Root("OpenNewsCommand"));
         // The card itself is passed to OpenCommand as its parameter.
         button.Bind(Button.CommandParameterProperty, new Binding());
         button.HorizontalAlignment = HorizontalAlignment.Stretch;
