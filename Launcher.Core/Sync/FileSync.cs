@@ -29,7 +29,7 @@ public sealed class FileSync(HttpClient http)
             ct.ThrowIfCancellationRequested();
             var f = files[i];
             var path = Local(root, f.Path);
-            if (!File.Exists(path) || new FileInfo(path).Length != f.Size || !HashMatches(await HashAsync(path, ct), f.Sha1))
+            if (!File.Exists(path) || !await MatchesAsync(path, f, ct))
                 stale.Add(f);
             else SetExecutable(path, f.Executable);
             progress.Report(new SyncProgress("check", i + 1, files.Count, 0, 0));
@@ -60,7 +60,7 @@ public sealed class FileSync(HttpClient http)
                     }
                 }
 
-                if (new FileInfo(temp).Length != f.Size || !HashMatches(await HashAsync(temp, ct), f.Sha1))
+                if (!await MatchesAsync(temp, f, ct))
                     throw new SyncException($"Файл {f.Path} пришёл повреждённым. Попробуйте ещё раз.");
                 File.Move(temp, path, overwrite: true);
                 SetExecutable(path, f.Executable);
@@ -101,13 +101,13 @@ public sealed class FileSync(HttpClient http)
 
     private static string Local(string root, string relative) => Path.GetFullPath(Path.Combine(root, relative));
 
-    private static async Task<string> HashAsync(string path, CancellationToken ct)
+    /// <summary>Размер и SHA-1 файла совпадают с манифестом.</summary>
+    private static async Task<bool> MatchesAsync(string path, ManifestFile f, CancellationToken ct)
     {
+        if (new FileInfo(path).Length != f.Size) return false;
         await using var stream = File.OpenRead(path);
-        return Convert.ToHexString(await SHA1.HashDataAsync(stream, ct));
+        return Convert.ToHexString(await SHA1.HashDataAsync(stream, ct)).Equals(f.Sha1, StringComparison.OrdinalIgnoreCase);
     }
-
-    private static bool HashMatches(string actual, string expected) => actual.Equals(expected, StringComparison.OrdinalIgnoreCase);
 
     private static void SetExecutable(string path, bool executable)
     {
