@@ -33,7 +33,7 @@ public sealed class PackItem : ViewModelBase
             : (p.Online > 0 ? 1 : 0);
 
         Fill = Enumerable.Range(0, Segments)
-            .Select(i => i < filled ? (IBrush)AccentBrush : off)
+            .Select(i => i < filled ? AccentBrush : off)
             .ToList();
     }
 
