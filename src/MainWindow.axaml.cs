@@ -22,7 +22,7 @@ public partial class MainWindow : Window, IShellHost
         {
             ExtendClientAreaChromeHints = Avalonia.Platform.ExtendClientAreaChromeHints.PreferSystemChrome;
             WindowButtons.IsVisible = false;
-            TitleGrid.Margin = new Avalonia.Thickness(80, 0, 14, 0);
+            TitleGrid.Margin = new Thickness(80, 0, 14, 0);
         }
 
         var bar = this.FindControl<Border>("TitleBar")!;
@@ -35,7 +35,7 @@ public partial class MainWindow : Window, IShellHost
     /// <summary>
     /// Before the first layout, Bounds is zero, so the declared 1280×720 size is used instead.
     /// </summary>
-    protected override void OnDataContextChanged(System.EventArgs e)
+    protected override void OnDataContextChanged(EventArgs e)
     {
         base.OnDataContextChanged(e);
         (DataContext as MainViewModel)?.UpdateLayout(Bounds.Width > 0 ? Bounds.Width : Width,

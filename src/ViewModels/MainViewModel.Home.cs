@@ -318,7 +318,7 @@ public sealed partial class MainViewModel
             // Not awaited: PlayAsync returns while the game runs, and WatchGameAsync restores
             // state on exit.
             _ = WatchGameAsync(game, dir);
-            _ = Launcher.Core.Launch.GameWindow.RenameWhenShownAsync(
+            _ = GameWindow.RenameWhenShownAsync(
                 game, BrandName, fit.Maximize, CancellationToken.None);
         }
         catch (OperationCanceledException) when (ct.IsCancellationRequested)

@@ -92,7 +92,7 @@ public sealed partial class MainViewModel : ViewModelBase
         // Build metadata after '+' is dropped, so "1.4.2+abc" becomes "1.4.2". Otherwise the
         // three-part assembly version is used, then "1.0.0".
         AppVersion = typeof(MainViewModel).Assembly
-            .GetCustomAttribute<System.Reflection.AssemblyInformationalVersionAttribute>()?
+            .GetCustomAttribute<AssemblyInformationalVersionAttribute>()?
             .InformationalVersion.Split('+')[0]
             ?? typeof(MainViewModel).Assembly.GetName().Version?.ToString(3) ?? "1.0.0";
     }

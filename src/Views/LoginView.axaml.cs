@@ -15,6 +15,6 @@ public partial class LoginView : UserControl
         base.OnLoaded(e);
         // Runs after load, since focus needs an attached control; "LoginBox" must match the markup
         // name.
-        this.FindControl<Avalonia.Controls.TextBox>("LoginBox")?.Focus();
+        this.FindControl<TextBox>("LoginBox")?.Focus();
     }
 }

@@ -79,7 +79,7 @@ namespace Launcher.App.Views {
             button.Bind(Button.CommandProperty, new Binding("DataContext." + commandPath)
             {
                 ElementName = "Root",
-                NameScope = new WeakReference<INameScope?>(Avalonia.Controls.NameScope.GetNameScope(this)),
+                NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this)),
             });
             // An empty binding passes the item itself as the command parameter.
             button.Bind(Button.CommandParameterProperty, new Binding());
