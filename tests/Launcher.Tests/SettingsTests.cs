@@ -114,7 +114,7 @@ public class ViewModelRuleTests
         new(new PackSummary("c", "Техно Индустрия", "modded", null, online, capacity, "tag", "notice", "1.12.2", null, "forge",
             null, maintenance, "1", null, 2048));
 
-    [Fact]
+    [AvaloniaFact]
     public void PackTileFillsByShareOfCapacity()
     {
         int Lit(PackItem p) => p.Fill.Count(b => ReferenceEquals(b, p.AccentBrush));
