@@ -505,7 +505,7 @@ public partial class HomeView : UserControl
         section.Children.Add(packs);
         packs.Bind(ItemsControl.ItemsSourceProperty, new Binding("Items"));
         // The built control inherits the PackItem as DataContext.
-        packs.ItemTemplate = new FuncDataTemplate<PackItem>((item, scope) => BuildPackItem());
+        packs.ItemTemplate = new FuncDataTemplate<PackItem>((_, _) => BuildPackItem());
 
         return section;
     }
@@ -611,10 +611,8 @@ public partial class HomeView : UserControl
     private static StackPanel CreateFillPanel()
     {
         var panel = new StackPanel();
-        panel.BeginInit();
-        panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal, BindingPriority.LocalValue);
-        panel.SetValue(StackPanel.SpacingProperty, 3.0, BindingPriority.LocalValue);
-        panel.EndInit();
+        panel.Orientation = Orientation.Horizontal;
+        panel.Spacing = 3;
         return panel;
     }
 
@@ -622,35 +620,30 @@ public partial class HomeView : UserControl
     private static Border CreateFillItem()
     {
         var indicator = new Border();
-        indicator.BeginInit();
-        indicator.Width = 14.0;
-        indicator.Height = 3.0;
-        // A radius of 1.5 is half the 3.0 height, which fully rounds both ends.
-        indicator.CornerRadius = new CornerRadius(1.5, 1.5, 1.5, 1.5);
+        indicator.Width = 14;
+        indicator.Height = 3;
+        // A radius of 1.5 is half the height of 3, which fully rounds both ends.
+        indicator.CornerRadius = new CornerRadius(1.5);
         // An empty Binding takes the item itself as the source, so each item in this strip
         // must be a brush (or something convertible to one).
         indicator.Bind(Border.BackgroundProperty, new Binding());
-        indicator.EndInit();
         return indicator;
     }
 
     private Panel? CreateNewsPanel()
     {
         var grid = new UniformGrid();
-        grid.BeginInit();
-        grid.SetValue(UniformGrid.RowsProperty, 1, BindingPriority.LocalValue);
+        grid.Rows = 1;
         // The item's DataContext is the card, so the count is read from the element named
         // "Root" instead. One row with HomeNews.Count columns gives each card one equal-width
         // column.
         grid.Bind(UniformGrid.ColumnsProperty, Root("HomeNews.Count"));
-        grid.EndInit();
         return grid;
     }
 
     private Control CreateNewsItem()
     {
         var button = new Button();
-        button.BeginInit();
         button.Classes.Add("news");
         // The command lives on Root's DataContext, not on the card, so it is resolved by
         // element name.
@@ -661,51 +654,40 @@ public partial class HomeView : UserControl
         ToolTip.SetTip(button, "Открыть на сайте");
 
         var content = new StackPanel();
-        content.BeginInit();
         button.Content = content;
-        content.Spacing = 7.0;
+        content.Spacing = 7;
 
         var chip = new Border();
-        chip.BeginInit();
         content.Children.Add(chip);
         chip.Classes.Add("chip");
-        chip.Height = 20.0;
-        chip.Padding = new Thickness(8.0, 0.0, 8.0, 0.0);
+        chip.Height = 20;
+        chip.Padding = new Thickness(8, 0);
         chip.Bind(Border.BackgroundProperty, new Binding("TagBrush"));
         // Left alignment makes the chip only as wide as its tag text plus 8 on each side,
         // instead of stretching across the card.
         chip.HorizontalAlignment = HorizontalAlignment.Left;
 
         var tagText = new TextBlock();
-        tagText.BeginInit();
         chip.Child = tagText;
         tagText.Bind(TextBlock.TextProperty, new Binding("Tag"));
         tagText.Bind(TextBlock.ForegroundProperty, new Binding("TagInk"));
-        tagText.FontSize = 10.0;
-        tagText.EndInit();
-        chip.EndInit();
+        tagText.FontSize = 10;
 
         var titleText = new TextBlock();
-        titleText.BeginInit();
         content.Children.Add(titleText);
         titleText.Bind(TextBlock.TextProperty, new Binding("Title"));
         // A DynamicResource re-reads "Display" whenever the resource changes, so theme swaps
         // update the title font at runtime.
         titleText.Bind(TextBlock.FontFamilyProperty, new DynamicResourceExtension("Display"));
-        titleText.FontSize = 12.0;
+        titleText.FontSize = 12;
         titleText.TextTrimming = TextTrimming.CharacterEllipsis;
-        titleText.EndInit();
 
         var subText = new TextBlock();
-        subText.BeginInit();
         content.Children.Add(subText);
         subText.Bind(TextBlock.TextProperty, new Binding("When"));
         subText.Classes.Add("muted");
-        subText.FontSize = 11.0;
-        subText.EndInit();
+        subText.FontSize = 11;
 
-        content.EndInit();
-        button.EndInit();
         return button;
     }
 }
