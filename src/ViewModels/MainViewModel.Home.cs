@@ -293,7 +293,7 @@ public sealed partial class MainViewModel
             // when it is known.
             var fit = _settings.Fullscreen
                 ? new WindowFit(_settings.Width, _settings.Height, false)
-                : GameWindow.Fit(_settings.Width, _settings.Height, area?.Item1, area?.Item2);
+                : GameWindow.Fit(_settings.Width, _settings.Height, area?.W, area?.H);
             var cmd = LaunchBuilder.Build(manifest, session, new LaunchOptions(
                 Directory: dir,
                 RamMb: _settings.RamMb,
