@@ -648,7 +648,7 @@ public partial class HomeView : UserControl
         // The command lives on Root's DataContext, not on the card, so it is resolved by
         // element name.
         button.Bind(Button.CommandProperty, Root("OpenNewsCommand"));
-        // The card itself is passed to OpenCommand as its parameter.
+        // The card itself is passed to OpenNewsCommand as its parameter.
         button.Bind(Button.CommandParameterProperty, new Binding());
         button.HorizontalAlignment = HorizontalAlignment.Stretch;
         ToolTip.SetTip(button, "Открыть на сайте");
