@@ -27,7 +27,7 @@ public class AppTests
         var vm = await StartAsync(dataDir);
         (vm.Login, vm.Password, vm.RememberMe) = ("steve", "creeper123", rememberMe);
         vm.LoginCommand.Execute();
-        await TestEnv.Until(() => vm.SelectedPack is not null && vm.HasBalance && vm.HomeNews.Count > 0);
+        await TestEnv.Until(() => !vm.IsBusy && vm.SelectedPack is not null && vm.HasBalance && vm.HomeNews.Count > 0);
         return vm;
     }
 

@@ -19,7 +19,7 @@ public class SettingsTests
         await vm.InitializeAsync();
         (vm.Login, vm.Password) = ("steve", "creeper123");
         vm.LoginCommand.Execute();
-        await TestEnv.Until(() => vm.SelectedPack is not null && vm.HasBalance && vm.HasHead);
+        await TestEnv.Until(() => !vm.IsBusy && vm.SelectedPack is not null && vm.HasBalance && vm.HasHead);
         return vm;
     }
 
